@@ -31,7 +31,33 @@ public class LevelManager : MonoBehaviour, IBackButtonHandler
     {
         // The back button appears only after the tutorial flag has been saved.
         m_backButton.SetActive(PlayerPrefs.GetInt("Tutorial", 0) != 0);
+
+        // Completion is checked each time a rope is released.
+        foreach (var rope in FindObjectsOfType<PullRope>())
+        {
+            rope.OnMouseRelease.AddListener(CheckCompleted);
+        }
     }    
+
+    /// <summary>
+    /// The level is complete once every rope is docked and every pin is lit: the picture shows and
+    /// the next button follows.
+    /// </summary>
+    void CheckCompleted()
+    {
+        foreach (var rope in FindObjectsOfType<PullRope>())
+        {
+            if (!rope.IsDocked) return;
+        }
+
+        foreach (var pin in FindObjectsOfType<Pin>())
+        {
+            if (!pin.IsOn) return;
+        }
+
+        m_illustration.GetComponent<Illustration>().Activate();
+        LevelCompleted();
+    }
     
     public void InitializeData(int groupIndex, int levelIndex)
     {
