@@ -48,9 +48,9 @@ public static class Game
         Frame();
     }
 
-    /// <summary>The active buttons whose name or label is the given one, in scene order.</summary>
+    /// <summary>The active buttons whose name (a clone's too) or label is the given one, in scene order.</summary>
     public static Button[] Buttons(string name) => UnityEngine.Object.FindObjectsOfType<Button>()
-        .Where(b => b.name == name || Label(b) == name).ToArray();
+        .Where(b => b.name == name || b.name == name + "(Clone)" || Label(b) == name).ToArray();
 
     static string Label(Component c) => c.GetComponentInChildren<Text>()?.text;
 
@@ -67,7 +67,11 @@ public static class Game
                 Wait(Number(1));
                 return "";
             case "tap":
-                var button = Buttons(rest).FirstOrDefault();
+                var matches = Buttons(rest);
+                int n = 1;
+                if (matches.Length == 0 && words.Length > 2 && int.TryParse(words.Last(), out n))
+                    matches = Buttons(string.Join(" ", words.Skip(1).SkipLast(1)));
+                var button = matches.Skip(n - 1).FirstOrDefault();
                 if (button == null)
                     return "no active button " + rest;
                 if (!button.IsInteractable())
@@ -101,6 +105,9 @@ public static class Game
         foreach (var rope in UnityEngine.Object.FindObjectsOfType<PullRope>())
             text.AppendLine($"rope {rope.name}: docked={rope.IsDocked} points=" + Points(rope.ConnectedPoints)
                 + $" gauge={rope.GetComponentInChildren<Image>().fillAmount:F2} limit={(rope.GetComponentsInChildren<Transform>(true).First(t => t.name == "Limit").gameObject.activeSelf ? "shown" : "hidden")}");
+        var demo = UnityEngine.Object.FindObjectOfType<Tutorial>();
+        if (demo != null)
+            text.AppendLine("demo: points=" + Points(demo.ConnectedPoints));
         text.AppendLine("lit pins: " + string.Join(", ", UnityEngine.Object.FindObjectsOfType<Pin>().Where(p => p.IsOn).Select(p => p.name)));
         if (UnityEngine.Object.FindObjectOfType<Illustration>() != null)
             text.AppendLine("picture: shown");

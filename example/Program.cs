@@ -9,7 +9,6 @@ public static class Program
 {
     public static void Main()
     {
-        Debug.logged += Console.WriteLine;
         Game.Start();
         string line;
         while (!Application.quitRequested && (line = Console.ReadLine()) != null)

@@ -68,12 +68,11 @@ namespace UnityEngine
     public static class Debug
     {
         public static readonly List<string> lines = new List<string>();
-        public static event Action<string> logged;
 
         public static void Log(object message)
         {
             lines.Add(message?.ToString());
-            logged?.Invoke(message?.ToString());
+            Console.WriteLine(message);
         }
 
         public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0) { }
@@ -161,7 +160,7 @@ namespace UnityEngine
         {
             get
             {
-                if (m_material == null || m_material.owner != this) m_material = new Material(m_material) { owner = this };
+                if (m_material == null || !ReferenceEquals(m_material.owner, this)) m_material = new Material(m_material) { owner = this };
                 return m_material;
             }
             set => m_material = value;
