@@ -27,7 +27,7 @@ public class ButtonBehaviour : MonoBehaviour
 
         for (int i = 0; i < m_buttons.Length; i++)
         {
-            bool shown = i < levels.Length && levels[i] != null;
+            bool shown = levels[i] != null;
             m_buttons[i].gameObject.SetActive(shown);
             if (!shown)
                 continue;

@@ -237,14 +237,14 @@ public class JobTests : Play
     [Fact]
     public void RateUsPopup_RateNeverAndLater()
     {
-        Tap("RateUs");
+        Tap("Rate");
         Tap("Later");
-        Assert.False(Shown("Rate"));
+        Assert.False(Shown("Later"));
         Assert.DoesNotContain(Debug.lines, l => l.Contains("RateUs"));
-        Tap("RateUs");
+        Tap("Rate");
         Tap("Rate");
         Assert.True(Logged("PSDK RequestRateUs(True)"));
-        Tap("RateUs");
+        Tap("Rate");
         Tap("Never");
         Assert.True(PSDKWrapper.Instance.RateUsNeverShow);
         Assert.False(Shown("Never"));

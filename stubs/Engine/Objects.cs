@@ -41,7 +41,6 @@ namespace UnityEngine
             Host.loading = loading;
             copy.name = source.name + "(Clone)";
             if (parent != null) copy.transform.SetParent(parent, worldPositionStays);
-            else copy.transform.position = source.transform.position;
             if (!loading && copy.activeInHierarchy) Host.Activate(copy);
             return (T)map[original];
         }
@@ -322,7 +321,7 @@ namespace UnityEngine
                 var type = f.FieldType;
                 if (f.GetValue(c) != null || typeof(Object).IsAssignableFrom(type) || type == typeof(string)) continue;
                 if (type.IsArray) f.SetValue(c, Array.CreateInstance(type.GetElementType(), 0));
-                else if (type.IsClass && (type.IsSerializable || type.IsGenericType) && type.GetConstructor(Type.EmptyTypes) != null)
+                else if (type.IsClass && type.IsSerializable && type.GetConstructor(Type.EmptyTypes) != null)
                     f.SetValue(c, Activator.CreateInstance(type));
             }
         }
