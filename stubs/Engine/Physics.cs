@@ -31,7 +31,7 @@ namespace UnityEngine
     public struct RaycastHit2D
     {
         public Collider2D collider;
-        public Vector2 point, normal;
+        public Vector2 point;
         public float distance;
         public Transform transform => collider == null ? null : collider.transform;
     }
@@ -84,7 +84,7 @@ namespace UnityEngine
                 float t = -b - (float)Math.Sqrt(disc);
                 if (t < 0 || t > distance || t >= best.distance) continue;
                 Vector2 normal = ((Vector3)(origin + dir * t - c.center)).normalized;
-                best = new RaycastHit2D { collider = c, distance = t, normal = normal, point = c.center + normal * c.radius };
+                best = new RaycastHit2D { collider = c, distance = t, point = c.center + normal * c.radius };
             }
             return best.collider == null ? default : best;
         }

@@ -115,14 +115,11 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
             if (texture == null || rect.size.x > texture.width || rect.size.y > texture.height)
                 throw new ArgumentException("Could not create sprite: the rect lies outside the texture");
-            return new Sprite { texture = texture, rect = rect, name = texture.name };
+            return new Sprite { name = texture.name };
         }
     }
 
@@ -187,7 +184,6 @@ namespace UnityEngine
         }
 
         public void SetPositions(Vector3[] points) => Array.Copy(points, positions, Math.Min(points.Length, positions.Length));
-        public Vector3[] GetPositions() => (Vector3[])positions.Clone();
     }
 
     public class Animator : Behaviour

@@ -161,7 +161,6 @@ namespace UnityEngine.SceneManagement
             {
                 pending.Remove(load);
                 LoadScene(load.index);
-                load.op.isDone = true;
             }
         }
     }
