@@ -64,7 +64,7 @@ namespace UnityEngine
             if (o is GameObject go) Host.DestroyTree(go, true);
             else if (o is Component c && !c.destroyed)
             {
-                if (c is MonoBehaviour b) Host.Disable(b);
+                if (c is MonoBehaviour b) Host.Disable(b, c.gameObject.activeInHierarchy);
                 c.destroyed = true;
                 c.gameObject.components.Remove(c);
             }
