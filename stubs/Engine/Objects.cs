@@ -25,8 +25,6 @@ namespace UnityEngine
         public override int GetHashCode() => base.GetHashCode();
         public override string ToString() => name;
 
-        public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null, false);
-
         /// <summary>Clones the original's whole hierarchy; references inside it point at the clones.</summary>
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
         {
@@ -68,7 +66,6 @@ namespace UnityEngine
                 c.destroyed = true;
                 c.gameObject.components.Remove(c);
             }
-            else if (o != null) o.destroyed = true;
         }
 
         public static void DontDestroyOnLoad(Object o)
@@ -84,10 +81,7 @@ namespace UnityEngine
             var found = new List<T>();
             foreach (var go in Host.Live())
                 if (go.activeInHierarchy)
-                {
-                    if (go is T t) found.Add(t);
                     found.AddRange(go.components.OfType<T>());
-                }
             return found.ToArray();
         }
     }
@@ -222,19 +216,7 @@ namespace UnityEngine
 
     public class Behaviour : Component
     {
-        bool m_enabled = true;
-
-        public bool enabled
-        {
-            get => m_enabled;
-            set
-            {
-                if (value == m_enabled) return;
-                m_enabled = value;
-                if (this is MonoBehaviour b && b.awoken && gameObject.activeInHierarchy)
-                    Host.Send(b, value ? "OnEnable" : "OnDisable");
-            }
-        }
+        public bool enabled { get; set; } = true;
     }
 
     public class MonoBehaviour : Behaviour

@@ -110,7 +110,7 @@ namespace UnityEngine.SceneManagement
         public int buildIndex;
     }
 
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { Single }
 
     /// <summary>The host registers scenes by build index and name, each a method that builds its objects.</summary>
     public static class SceneManager
