@@ -46,6 +46,7 @@ public class GameManager : MonoBehaviour
         Instance = this;
         DontDestroyOnLoad(gameObject);
         SceneManager.sceneLoaded += OnSceneLoaded;
+        Vibrations.InitIphoneHaptic();
     }
 
     public bool IsBitSet(int value, int bit)

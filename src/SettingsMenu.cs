@@ -16,7 +16,13 @@ public class SettingsMenu : MonoBehaviour, IBackButtonHandler
     // Start is called before the first frame update
     void Start()
     {
-        
+        offHaptics.SetActive(!Vibrations.Enabled);
+    }
+
+    public void ToggleHaptics()
+    {
+        Vibrations.Enabled = !Vibrations.Enabled;
+        offHaptics.SetActive(!Vibrations.Enabled);
     }
 
     public void ToggleSettings(bool toggle)

@@ -251,13 +251,13 @@ public class JobTests : Play
     }
 
     [Fact]
-    public void Haptics_SilentWhileTheVibrateFlagIsOff()
+    public void Haptics_TheSettingsSwitchSilencesThemUntilSwitchedBack()
     {
-        Vibrations.LightVibration();
-        Assert.True(Logged("Haptic LightImpact"));
-        Vibrations.Enabled = false;
-        Debug.lines.Clear();
-        Vibrations.LightVibration();
+        Tap("Settings");
+        Tap("Haptics");
+        Assert.NotNull(Find("HapticsOff"));
+        Assert.Equal(0, PlayerPrefs.GetInt("Vibrate", 1));
+        Tap("Close");
         Vibrations.MediumVibration();
         Vibrations.HeavyVibration();
         Vibrations.FailureVibration();
@@ -265,8 +265,18 @@ public class JobTests : Play
         Vibrations.SuccessVibration();
         Vibrations.WarningVibration();
         OpenLevel("1");
-        Pull(AroundPin1);
+        Solve();
         Assert.DoesNotContain(Debug.lines, l => l.StartsWith("Haptic"));
+        Game.Wait(3);
+        Tap("Skip");
+        Tap("Settings");
+        Assert.NotNull(Find("HapticsOff"));
+        Tap("Haptics");
+        Assert.Null(Find("HapticsOff"));
+        Tap("Close");
+        OpenLevel("1");
+        Pull(AroundPin1);
+        Assert.True(Logged("Haptic LightImpact"));
     }
 
     [Theory]
