@@ -45,7 +45,6 @@ namespace UnityEngine
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
         public static Vector3 operator -(Vector3 a) => new Vector3(-a.x, -a.y, -a.z);
         public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
-        public static Vector3 operator *(float d, Vector3 a) => a * d;
         public static Vector3 operator /(Vector3 a, float d) => new Vector3(a.x / d, a.y / d, a.z / d);
         public static bool operator ==(Vector3 a, Vector3 b) => (a - b).magnitude < 1e-5f;
         public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
@@ -81,8 +80,8 @@ namespace UnityEngine
 
     public struct Rect
     {
-        public Vector2 position, size;
-        public Rect(Vector2 position, Vector2 size) { this.position = position; this.size = size; }
+        public Vector2 size;
+        public Rect(Vector2 position, Vector2 size) => this.size = size;
     }
 
     public static class Mathf

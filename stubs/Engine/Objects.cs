@@ -168,7 +168,6 @@ namespace UnityEngine
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
         public override string name { get => gameObject.name; set => gameObject.name = value; }
-        public string tag { get => gameObject.tag; set => gameObject.tag = value; }
         public bool CompareTag(string value) => gameObject.CompareTag(value);
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);

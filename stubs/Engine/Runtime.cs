@@ -169,7 +169,6 @@ namespace UnityEngine
     public class SpriteRenderer : Renderer
     {
         public Color color = Color.white;
-        public Sprite sprite;
     }
 
     public class LineRenderer : Renderer
@@ -188,8 +187,7 @@ namespace UnityEngine
 
     public class Animator : Behaviour
     {
-        public readonly List<string> triggers = new List<string>();
-        public void SetTrigger(string name) => triggers.Add(name);
+        public void SetTrigger(string name) { }
         public void Update(float deltaTime) { }
     }
 

@@ -65,9 +65,5 @@ namespace RSG
         }
     }
 
-    public struct TimeData
-    {
-        public float elapsedTime, deltaTime;
-        public int elapsedUpdates;
-    }
+    public struct TimeData { }
 }

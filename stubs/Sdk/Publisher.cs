@@ -1,7 +1,7 @@
 // Stand-in for the publisher SDK (Tabtale.PSDKWrapper, Tabtale.Analytics.SendDeltaEvent,
 // Tabtale.LoadingCanvas, TabTale.BackButtonService, TabTale.IBackButtonHandler): each call logs one line
-// with its arguments; set-up is done at once, a rewarded video is always ready, and banners, rate-us and
-// the loading canvas record their state.
+// with its arguments; set-up is done at once, a rewarded video is always ready, and banners and rate-us
+// record their state.
 using System.Collections.Generic;
 using RSG;
 using UnityEngine;
@@ -17,7 +17,6 @@ namespace Tabtale
         internal static void Reset()
         {
             Instance.BannersShown = Instance.RateUsNeverShow = false;
-            LoadingCanvas.Shown = false;
             TabTale.BackButtonService.handlers.Clear();
         }
 
@@ -54,13 +53,7 @@ namespace Tabtale
 
     public static class LoadingCanvas
     {
-        public static bool Shown { get; internal set; }
-
-        public static void Toggle(bool show)
-        {
-            Debug.Log($"PSDK LoadingCanvas.Toggle({show})");
-            Shown = show;
-        }
+        public static void Toggle(bool show) => Debug.Log($"PSDK LoadingCanvas.Toggle({show})");
     }
 }
 
