@@ -1,6 +1,6 @@
 // Stand-in for the rest of the Unity engine that the scripts call: time, input, screen, application,
 // PlayerPrefs (in memory), logging, the orthographic camera, renderers, materials, textures, sprites,
-// Animator (records triggers, plays nothing), ParticleSystem and the attributes.
+// Animator (plays nothing), ParticleSystem and the attributes.
 using System;
 using System.Collections.Generic;
 
