@@ -254,6 +254,7 @@ public class JobTests : Play
     public void Haptics_TheSettingsSwitchSilencesThemUntilSwitchedBack()
     {
         Tap("Settings");
+        Assert.Null(Find("HapticsOff"));
         Tap("Haptics");
         Assert.NotNull(Find("HapticsOff"));
         Assert.Equal(0, PlayerPrefs.GetInt("Vibrate", 1));
@@ -270,6 +271,7 @@ public class JobTests : Play
         Game.Wait(3);
         Tap("Skip");
         Tap("Settings");
+        Game.Wait(0.1f);
         Assert.NotNull(Find("HapticsOff"));
         Tap("Haptics");
         Assert.Null(Find("HapticsOff"));
