@@ -16,12 +16,12 @@ public class Illustration : MonoBehaviour
     bool ignoreAwake;
 
     /// <summary>
-    /// Hides itself on load unless Activate turned it on, which sets the flag before SetActive runs
-    /// Awake.
+    /// In play, hides itself on load unless Activate turned it on, which sets the flag before SetActive
+    /// runs Awake.
     /// </summary>
     void Awake()
     {
-        if (!ignoreAwake)
+        if (!ignoreAwake && Application.isPlaying)
             gameObject.SetActive(false);
     }
 

@@ -179,7 +179,7 @@ public class Pin : MonoBehaviour
             pinGlow.SetActive(false);
         }
 
-        if (m_hintActive)
+        if (m_hintActive && IsOn == false)
         {
             hintParticle.gameObject.layer = LayerMask.NameToLayer("Default");
         }
