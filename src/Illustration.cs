@@ -29,7 +29,7 @@ public class Illustration : MonoBehaviour
     {
         mat = GetComponent<UnityEngine.UI.Image>().material;
         // The sprite rect is fixed at 1024 by 1024, so the texture must be at least that size.
-        GetComponent<UnityEngine.UI.Image>().sprite = Sprite.Create((Texture2D) (object) image
+        GetComponent<UnityEngine.UI.Image>().sprite = Sprite.Create((Texture2D) image
             , new Rect(new Vector2(0, 0), new Vector2(1024, 1024)), Vector2.zero);
     }
 

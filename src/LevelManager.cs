@@ -79,7 +79,7 @@ public class LevelManager : MonoBehaviour, IBackButtonHandler
     IEnumerator Start()
     {
         Tabtale.Analytics.SendDeltaEvent.LogMissionStarted(m_levelIdx.ToString());
-        var ratio = ((float) Screen.width / (float) Screen.height);
+        var ratio = ((float) Screen.width / Screen.height);
         // Tall screens (width/height at most 0.5) get a smaller camera size and a resized shadow
         // and illustration.
         if (ratio <= 0.5f)

@@ -453,7 +453,7 @@ public class PullRope : MonoBehaviour
         
         for (int i = 0; i < m_prevPos.Length; i++)
         {
-            float percentage = ((float)i / (float)m_prevPos.Length);
+            float percentage = ((float)i / m_prevPos.Length);
 
             Vector3 pos = Vector3.Lerp(vec1, vec2, percentage);
             if (m_prevPos[i] == Vector3.zero)

@@ -12,7 +12,7 @@ public class iPhoneXRes : MonoBehaviour
     void Start()
     {
         var isOn = Application.platform == RuntimePlatform.IPhonePlayer &&
-                   ((float) Screen.width / (float) Screen.height) <= 0.5f;
+                   ((float) Screen.width / Screen.height) <= 0.5f;
         if (isOn)
         {
             var pos = rect.anchoredPosition;
