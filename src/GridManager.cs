@@ -91,7 +91,7 @@ public class GridManager : MonoBehaviour
 
         int levelsCompleted = GameManager.Instance.LevelsCompleted;
         int currentButton = 0;
-        int currenLevel = 0;
+        int currentLevel = 0;
         for (int g = 0; g < groups.Count; g++)
         {
             LevelData.GroupData group = groups[g];
@@ -102,10 +102,10 @@ public class GridManager : MonoBehaviour
             for (int i = 0; i <= group.AllLevels.Count - 1; i += 2)
             {
                 bool noSecondLevel = i + 1 >= group.AllLevels.Count;
-                buttonLevels[currentButton].UpdateInfo(levelsCompleted >= group.requiredLevels || DebugToggleLevels.showAllLevels, g,currenLevel, new LevelData.GroupData.LevelConfig[] { group.AllLevels[i], noSecondLevel ? null : group.AllLevels[i + 1] });
+                buttonLevels[currentButton].UpdateInfo(levelsCompleted >= group.requiredLevels || DebugToggleLevels.showAllLevels, g,currentLevel, new LevelData.GroupData.LevelConfig[] { group.AllLevels[i], noSecondLevel ? null : group.AllLevels[i + 1] });
                 currentButton++;
 
-                currenLevel += noSecondLevel ? 1 : 2;
+                currentLevel += noSecondLevel ? 1 : 2;
             }
         }
 

@@ -72,11 +72,11 @@ public class PullRope : MonoBehaviour
 
         LineRenderer = m_handle.GetComponent<LineRenderer>();
         
-        SpriteRenderer m_startPointSprite = m_startPoint.GetComponent<SpriteRenderer>();
+        SpriteRenderer startPointSprite = m_startPoint.GetComponent<SpriteRenderer>();
         Color ropeColor = m_ropeColor;
         LineRenderer.startColor = ropeColor;
         LineRenderer.endColor = ropeColor;
-        m_startPointSprite.color = ropeColor;
+        startPointSprite.color = ropeColor;
 
         m_lengthIndicator.color = Color.white;
 
@@ -260,8 +260,8 @@ public class PullRope : MonoBehaviour
             m_pullRope.m_checking = false;
 
             // Both linked ropes count together against this rope's length.
-            float m_distanceToCursor = CalculateDistToCursor();
-            m_pullRope.m_limitReached.SetActive((m_distanceToCursor > m_ropeLength));
+            float distanceToCursor = CalculateDistToCursor();
+            m_pullRope.m_limitReached.SetActive((distanceToCursor > m_ropeLength));
         }
 
         if (IsDocked)
@@ -302,8 +302,8 @@ public class PullRope : MonoBehaviour
         }
         else
         {
-            float m_distanceToCursor = CalculateDistToCursor();
-            m_limitReached.SetActive((m_distanceToCursor > m_ropeLength));
+            float distanceToCursor = CalculateDistToCursor();
+            m_limitReached.SetActive((distanceToCursor > m_ropeLength));
             m_return = StartCoroutine(ReturnRope());
         }
     }
@@ -776,10 +776,10 @@ public class PullRope : MonoBehaviour
 
     public float CalculateDistToCursor()
     {
-        float m_distanceToCursor = CalculateRopeLength(ConnectedPoints);
+        float distanceToCursor = CalculateRopeLength(ConnectedPoints);
         if(m_pullRope) 
-            m_distanceToCursor += m_pullRope.CalculateRopeLength(m_pullRope.ConnectedPoints);
-        return m_distanceToCursor;
+            distanceToCursor += m_pullRope.CalculateRopeLength(m_pullRope.ConnectedPoints);
+        return distanceToCursor;
     }
 
     void RemoveForDocking(bool checkAll=false)
@@ -825,10 +825,10 @@ public class PullRope : MonoBehaviour
     {
         ResetPoints();
 
-        float m_distanceToCursor = CalculateRopeLength(ConnectedPoints);
+        float distanceToCursor = CalculateRopeLength(ConnectedPoints);
         // Docking onto the start point itself is refused unless at least 0.5 of rope has been
         // pulled out.
-        if (pin.position != m_startPoint.transform.position || m_distanceToCursor >= .5f)
+        if (pin.position != m_startPoint.transform.position || distanceToCursor >= .5f)
         {
             pin.GetComponentInParent<Pin>()?.OnTriggerExit2D(null);
             m_lastPin = pin.parent;

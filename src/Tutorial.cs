@@ -108,11 +108,11 @@ public class Tutorial : MonoBehaviour
             if (hit.collider != null)
             {
                 var temp = new Vector3(hit.point.x, hit.point.y, 0);
-                var tiemp = (temp - hit.transform.position).normalized;
+                var outward = (temp - hit.transform.position).normalized;
                 var moveAmount = 0.02f;
                 // The bend is pushed 0.02 outward from the pin centre so it sits just outside the
                 // collider, at z 0.
-                temp = new Vector3(temp.x + tiemp.x * moveAmount, temp.y + tiemp.y * moveAmount, 0);
+                temp = new Vector3(temp.x + outward.x * moveAmount, temp.y + outward.y * moveAmount, 0);
                 AddPoint(temp);
                 var pin = hit.collider.GetComponent<Pin>();
                 if (pin != null)
@@ -191,20 +191,20 @@ public class Tutorial : MonoBehaviour
     /// </summary>
     private void AddPoint(Vector3 pos)
     {
-        var dotLenght = ConnectedPoints.Length;
+        var dotLength = ConnectedPoints.Length;
 
-        dotLenght++;
+        dotLength++;
 
         var olds = ConnectedPoints;
 
-        ConnectedPoints = new Vector3[dotLenght];
+        ConnectedPoints = new Vector3[dotLength];
 
         for (int i = 0; i < (olds.Length - 1); i++)
         {
             ConnectedPoints[i] = olds[i];
         }
 
-        ConnectedPoints[dotLenght - 2] = pos;
+        ConnectedPoints[dotLength - 2] = pos;
 
         ConnectedPoints[ConnectedPoints.Length - 1] = CalculateOffset(m_handle.position) - Vector3.forward * 0.1f;
 
@@ -218,13 +218,13 @@ public class Tutorial : MonoBehaviour
     /// </summary>
     private void PopPoint()
     {
-        var dotLenght = ConnectedPoints.Length;
+        var dotLength = ConnectedPoints.Length;
 
-        dotLenght--;
+        dotLength--;
 
         var olds = ConnectedPoints;
 
-        ConnectedPoints = new Vector3[dotLenght];
+        ConnectedPoints = new Vector3[dotLength];
 
         for (int i = 0; i < (olds.Length - 1); i++)
         {
